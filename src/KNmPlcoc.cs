@@ -258,13 +258,14 @@ namespace KNmPlcocBD
         { }
 
         /// <summary>
-        /// Replaces the channel and keeps both values so InicializaServer can build an identical
-        /// one later.
+        /// Aborts the old channel, which is often faulted, then replaces it and keeps both values
+        /// so InicializaServer can build an identical one later.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null) ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
         }
 
