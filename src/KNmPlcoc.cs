@@ -10,7 +10,7 @@ namespace KNmPlcocBD
     [ComVisible(true), Guid("CE7C37AD-AD17-4161-90CB-C10888C1BB9B")]
     public interface IKNmPlcoc
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -28,8 +28,8 @@ namespace KNmPlcocBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
 
         /// <summary>
         /// Rebuilds the channel from the address values saved by Set_Appserver and logs in again
@@ -40,7 +40,7 @@ namespace KNmPlcocBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
@@ -261,12 +261,12 @@ namespace KNmPlcocBD
         /// Aborts the old channel, which is often faulted, then replaces it and keeps both values
         /// so InicializaServer can build an identical one later.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_puerto = puerto;
             if (com != null) ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IAppServerService>(servidor, puerto).Channel;
         }
 
 
