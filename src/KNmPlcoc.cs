@@ -97,7 +97,7 @@ namespace KNmPlcocBD
             if (CommandText == null) CommandText = "";
             if (Params is DBNull) Params = "";
             object[] parametros;
-            if (Params is object[] && !(Params is DBNull)) parametros = (object[])Params;
+            if (Params is object[]) parametros = (object[])Params;
             else { parametros = new object[1]; parametros[0] = Params; }
             try
             {
@@ -372,8 +372,7 @@ namespace KNmPlcocBD
             try
             {
                 object[] parametros = (object[])pDataIN;
-                int r = com.GenerarRMT(parametros);
-                return r;
+                return com.GenerarRMT(parametros);
             }
             catch (System.ServiceModel.FaultException exe)
             { throw new COMException(exe.Message); }
