@@ -16,7 +16,7 @@ namespace KNmPlcocBD.Tests
         private readonly int puerto;
         private ServiceHost host;
         private readonly KNmPlcoc kn = new KNmPlcoc();
-        private object od = null;
+        private object ownerData = null;
 
         public KNmPlcocTests()
         {
@@ -86,16 +86,16 @@ namespace KNmPlcocBD.Tests
             Sql("create table origen (id integer, nombre text)");
             Sql("create table destino (id integer, nombre text)");
             object par = 1;
-            kn.AS_Execute("origen", "insert into origen values (@p1, 'uno')", ref par, ref od);
+            kn.AS_Execute("origen", "insert into origen values (@p1, 'uno')", ref par, ref ownerData);
             par = 2;
-            kn.AS_Execute("origen", "insert into origen values (@p1, 'dos')", ref par, ref od);
+            kn.AS_Execute("origen", "insert into origen values (@p1, 'dos')", ref par, ref ownerData);
             int recs;
             par = DBNull.Value;
-            object paquete = kn.AS_GetRecords("origen", 1, out recs, 0, null, ref par, ref od);
+            object paquete = kn.AS_GetRecords("origen", 1, out recs, 0, null, ref par, ref ownerData);
             Assert.Equal(1, recs);
             Assert.Contains("<nombre>uno</nombre>", (string)paquete);
             int errores;
-            Assert.Equal(DBNull.Value, kn.AS_ApplyUpdates("destino", paquete, -1, out errores, ref od));
+            Assert.Equal(DBNull.Value, kn.AS_ApplyUpdates("destino", paquete, -1, out errores, ref ownerData));
             Assert.Equal(0, errores);
             Assert.Equal("uno", ((object[])Assert.Single(Sql("select * from destino")))[1]);
         }
@@ -106,10 +106,10 @@ namespace KNmPlcocBD.Tests
             Login("ana");
             Sql("create table prov (id integer, nombre text)");
             Assert.Contains("prov", (string)kn.AS_GetProviderNames());
-            Assert.Equal("id, nombre", kn.AS_GetParams("prov", ref od));
+            Assert.Equal("id, nombre", kn.AS_GetParams("prov", ref ownerData));
             Assert.Equal("AS_DataRequest ana : prov, a, b", kn.AS_DataRequest("prov", new object[] { "a", "b" }));
-            od = "dueno";
-            Assert.Equal("AS_RowRequest ana : prov, fila, 3, dueno", kn.AS_RowRequest("prov", "fila", 3, ref od));
+            ownerData = "dueno";
+            Assert.Equal("AS_RowRequest ana : prov, fila, 3, dueno", kn.AS_RowRequest("prov", "fila", 3, ref ownerData));
         }
 
         [Fact]
@@ -146,8 +146,8 @@ namespace KNmPlcocBD.Tests
             object par = DBNull.Value;
             foreach (Action llamada in new Action[] {
                 () => Sql("select 1"),
-                () => kn.AS_GetRecords("t", -1, out n, 0, "", ref par, ref od),
-                () => kn.AS_ApplyUpdates("t", "", -1, out n, ref od) })
+                () => kn.AS_GetRecords("t", -1, out n, 0, "", ref par, ref ownerData),
+                () => kn.AS_ApplyUpdates("t", "", -1, out n, ref ownerData) })
                 Assert.Equal(SinSesion, Assert.Throws<COMException>(llamada).Message);
         }
 
@@ -162,10 +162,10 @@ namespace KNmPlcocBD.Tests
             Reiniciar();
             int n;
             object par = DBNull.Value;
-            object paquete = kn.AS_GetRecords("caida", -1, out n, 0, "", ref par, ref od);
+            object paquete = kn.AS_GetRecords("caida", -1, out n, 0, "", ref par, ref ownerData);
             Assert.Equal(1, n);
             Reiniciar();
-            Assert.Equal(DBNull.Value, kn.AS_ApplyUpdates("caida", paquete, -1, out n, ref od));
+            Assert.Equal(DBNull.Value, kn.AS_ApplyUpdates("caida", paquete, -1, out n, ref ownerData));
             Assert.Equal(2, Sql("select * from caida").Length);
             Reiniciar();
             object datos;
@@ -194,11 +194,11 @@ namespace KNmPlcocBD.Tests
             Sql("insert into norm values (1), (2)");
             int n;
             object par = 2;
-            kn.AS_GetRecords("norm", -1, out n, 0, "select * from norm where id = @p1", ref par, ref od);
+            kn.AS_GetRecords("norm", -1, out n, 0, "select * from norm where id = @p1", ref par, ref ownerData);
             Assert.Equal(1, n);
             Assert.Equal("", par);
             par = DBNull.Value;
-            kn.AS_GetRecords("norm", -1, out n, 0, "select * from norm where @p1 = ''", ref par, ref od);
+            kn.AS_GetRecords("norm", -1, out n, 0, "select * from norm where @p1 = ''", ref par, ref ownerData);
             Assert.Equal(2, n);
             Assert.Equal("", par);
             object datos;
